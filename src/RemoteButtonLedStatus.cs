@@ -1,0 +1,20 @@
+namespace Lib.Remote
+{
+    /// <summary>
+    /// LED request for one button: colour, blink mode and whether the LED is to be on.
+    /// </summary>
+    public struct RemoteButtonLedStatus
+    {
+        public RemoteButtonEnum Button;
+        public RalmetroColorEnum Color;
+        public RalmetroBlinkEnum Blink;
+        public bool IsActivate;
+        public RemoteButtonLedStatus(RemoteButtonEnum button, RalmetroColorEnum color, RalmetroBlinkEnum blink, bool isActivate = true)
+        {
+            Button = button;
+            Color = color;
+            Blink = blink;
+            IsActivate = isActivate;
+        }
+    }
+}
