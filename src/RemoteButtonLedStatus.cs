@@ -6,10 +6,10 @@ namespace Lib.Remote
     public struct RemoteButtonLedStatus
     {
         public RemoteButtonEnum Button;
-        public RalmetroColorEnum Color;
-        public RalmetroBlinkEnum Blink;
+        public Udp.RalmetroColorEnum Color;
+        public Udp.RalmetroBlinkEnum Blink;
         public bool IsActivate;
-        public RemoteButtonLedStatus(RemoteButtonEnum button, RalmetroColorEnum color, RalmetroBlinkEnum blink, bool isActivate = true)
+        public RemoteButtonLedStatus(RemoteButtonEnum button, Udp.RalmetroColorEnum color, Udp.RalmetroBlinkEnum blink, bool isActivate = true)
         {
             Button = button;
             Color = color;

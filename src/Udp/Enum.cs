@@ -34,6 +34,17 @@ namespace Lib.Remote.Udp
         REDANDGREEN = 0x03
     };
 
+    /// <summary>
+    /// Start of each colour bank in the 256-byte LED table: the entry is the button value plus
+    /// the bank offset.
+    /// </summary>
+    enum RalmetroPadOffsetEnum
+    {
+        Red = 0,
+        Green = 52,
+        Blue = 104
+    }
+
     enum RC100FuncID:UInt16
     { 
         BUTTON = 0x8083,

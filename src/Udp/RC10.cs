@@ -144,7 +144,7 @@ namespace Lib.Remote.Udp
         {
             base.UpdateParameters(moveRate, speed0Zone, threshold, speedEnum, ipAddress, port, factor);
 
-            if (speedEnum == SpeedEnum.Speed_0_100)
+            if (speedEnum == SpeedEnum.Speed0_100)
             {
                 m_MinSpeed = 0;
                 m_MaxSpeed = 600;
@@ -175,7 +175,7 @@ namespace Lib.Remote.Udp
                 {
                     switch (header.FuncID)
                     {
-                        case (ushort)EFuncID.SWITCH:
+                        case (ushort)EFuncID.BTNSTATE:
                             // The button words are read from byte 14 onward, not from the end of
                             // the decoded header.
                             index = 14;
@@ -220,14 +220,14 @@ namespace Lib.Remote.Udp
                             m_ButtonOldDataHi = buttonH;
 
                             break;
-                        case (ushort)EFuncID.ANALOGSTICK:
+                        case (ushort)EFuncID.JOG:
                             // Reads four bytes little-endian and keeps the low 16 bits as a signed
                             // value. For example, 0x0001FFFF gives -1.
                             Int16 valJS = (Int16)BitConverter.ToInt32(data, index);
                             index += 4;
                             ExecuteMove(valJS);
                             break;
-                        case (ushort)EFuncID.LEVER:
+                        case (ushort)EFuncID.TBAR:
                             // Lever value is read little-endian at the header end. The offset is
                             // not advanced because nothing follows.
                             ushort valV = BitConverter.ToUInt16(data, index);

@@ -244,10 +244,10 @@ internal class RC100 : RemoteBase
     public override void UpdateParameters(int moveRate, int speed0Zone, int threshold, SpeedEnum speedEnum, IPAddress ipAddress, int port, int factor)
     {
         base.UpdateParameters(moveRate, speed0Zone, threshold, speedEnum, ipAddress, port, factor);
-        // Speed_NO_100 gives a one-sided range from 0 to 600 and turns off the zero zone.
+        // Speed0_100 gives a one-sided range from 0 to 600 and turns off the zero zone.
         // Speed_100_100 gives a range from -600 to 600 and keeps the caller's zero zone. Any other
         // mode keeps whatever the base class set.
-        if (speedEnum == SpeedEnum.Speed_NO_100)
+        if (speedEnum == SpeedEnum.Speed0_100)
         {
             m_MinSpeed = 0;
             m_MaxSpeed = 600;
@@ -572,7 +572,7 @@ internal class RC100 : RemoteBase
         {
             RemoteMsg rc100OutMsg = new()
             {
-                lanMsgHeader = BuildMsgLanHeader((ushort)(LanMsgHedV2.Size + MsgHeader.Size + FMsgOprEvtStsV3.Size))
+                lanMsgHeader = BuildMsgLanHeader((ushort)(LanMsgHedV2.Size + MsgHeader.Size + Udp.FMsgOprEvtStsV3.Size))
             };
 
             FMsgOprEvtStsV3 FMsgOprEvtStsV3 = new();
@@ -624,7 +624,7 @@ internal class RC100 : RemoteBase
         {
             RemoteMsg rc100OutMsg = new()
             {
-                lanMsgHeader = BuildMsgLanHeader((ushort)(LanMsgHedV2.Size + MsgHeader.Size + FMsgRtsUnitV3.Size))
+                lanMsgHeader = BuildMsgLanHeader((ushort)(LanMsgHedV2.Size + MsgHeader.Size + Udp.FMsgRtsUnitV3.Size))
             };
 
             FMsgRtsUnitV3 FMsgRtsUnitV3 = new();
@@ -731,7 +731,7 @@ internal class RC100 : RemoteBase
         {
             RemoteMsg rc100OutMsg = new()
             {
-                lanMsgHeader = BuildMsgLanHeader((ushort)(LanMsgHedV2.Size + MsgHeader.Size + FMsgExPioOut.Size))
+                lanMsgHeader = BuildMsgLanHeader((ushort)(LanMsgHedV2.Size + MsgHeader.Size + Udp.FMsgExPioOut.Size))
             };
 
             FMsgExPioOut FMsgExPioOut = new();

@@ -6,5 +6,7 @@ namespace Lib.Remote.Udp;
 public enum RalmetroBlinkEnum
 {
     Yes,
-    No
+    No,
+    Slow,
+    Fast
 }

@@ -587,6 +587,8 @@ namespace Lib.Remote.Udp
 
         protected List<UdpRalmetroRemoteButtonEnum> HeartBeatButtons = new List<UdpRalmetroRemoteButtonEnum>();
 
+        protected abstract void SetCommandForButton(byte[] commandData, UdpRalmetroRemoteButtonEnum _RemoteButton);
+
         protected UdpRalmetroRemoteBase()
         {
             m_MinLever = 350;
