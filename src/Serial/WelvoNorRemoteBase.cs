@@ -66,7 +66,7 @@ namespace Lib.Remote.Serial
             {
                 if (disposing)
                 {
-                    disposedValue = true;
+                    base.Dispose(disposing);
                     m_MoveARE.Set();
                 }
             }

@@ -134,8 +134,9 @@ namespace Lib.Remote.Udp
         }
 
         /// <summary>
-        /// disposedValue is set first and then the events are signalled, so that every worker loop
-        /// wakes at once and sees the exit condition instead of waiting out its timeout.
+        /// The base Dispose runs first: it sets disposedValue, runs DesInit while the button layouts
+        /// are still there and closes the socket. Then the events are signalled, so that every
+        /// worker loop wakes at once and sees the exit condition instead of waiting out its timeout.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -143,7 +144,7 @@ namespace Lib.Remote.Udp
             {
                 if (disposing)
                 {
-                    disposedValue = true;
+                    base.Dispose(disposing);
                     m_MoveGRE.Set();
                     m_MoveARE.Set();
                     m_SendLedMRE.Set();

@@ -57,10 +57,11 @@ namespace Lib.Remote.Udp
                 {
                     disposedValue = true;
 
-                    m_WorkARE.Set();
-
-
+                    // The worker is woken only after DesInit has sent, since on waking it closes
+                    // the socket.
                     DesInit();
+
+                    m_WorkARE.Set();
 
                     try
                     {

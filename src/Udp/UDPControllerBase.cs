@@ -112,11 +112,12 @@ namespace Lib.Remote.Udp
 				if (disposing)
 				{
 					// The flag is set before waking the worker so its loop sees it and exits
-					// instead of waiting out the rest of the 500 ms delay.
+					// instead of waiting out the rest of the 500 ms delay. It is woken only after
+					// DesInit has sent, since on waking it closes the socket.
 					disposedValue = true;
-					m_WorkARE.Set();
-
 					DesInit();
+
+					m_WorkARE.Set();
 
 					try
 					{

@@ -606,6 +606,18 @@ namespace Lib.Remote.Udp
             m_LeverThresholdOn1000 = threshold;
             m_SpeedEnum = speedEnum;
             m_speed0Zone = speed0Zone;
+            // Same ranges as RC100, which drives the same panel.
+            if (speedEnum == SpeedEnum.Speed0_100)
+            {
+                m_MinSpeed = 0;
+                m_MaxSpeed = 600;
+                m_speed0Zone = 0;
+            }
+            else if (speedEnum == SpeedEnum.Speed_100_100)
+            {
+                m_MinSpeed = -600;
+                m_MaxSpeed = 600;
+            }
             this.m_IPAddress = _IPAddress;
             this.m_IPEndPointSend = new IPEndPoint(_IPAddress, _Port);
         }
@@ -626,8 +638,8 @@ namespace Lib.Remote.Udp
             base.StartWork(_IPAddress, _Port);
         }
         /// <summary>
-        /// Setting disposedValue and signalling both waits lets DoMove and DoSendLed leave their
-        /// loops without waiting out their timeouts.
+        /// The base Dispose sets disposedValue, runs DesInit and closes the socket; signalling both
+        /// waits then lets DoMove and DoSendLed leave their loops without waiting out their timeouts.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -635,7 +647,7 @@ namespace Lib.Remote.Udp
             {
                 if (disposing)
                 {
-                    disposedValue = true;
+                    base.Dispose(disposing);
                     m_MoveARE.Set();
                     m_SendLedMRE.Set();
                 }
