@@ -32,7 +32,7 @@ namespace Lib.Remote.Udp
 
         private int m_NoMoreMessageCounter = 0;
 
-        private bool m_NoMoreMessage = false;
+        private bool m_NoMoreMessage = true;
 
         private int m_DoAliveCounter = 0;
 

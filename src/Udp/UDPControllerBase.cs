@@ -37,7 +37,7 @@ namespace Lib.Remote.Udp
 		/// <summary>
 		/// 訊息判斷
 		/// </summary>
-		private bool m_NoMoreMessage;
+		private bool m_NoMoreMessage = true;
 
 		private int m_DoAliveCounter;
 
