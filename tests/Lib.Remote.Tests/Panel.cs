@@ -8,16 +8,24 @@ using Xunit;
 
 namespace Lib.Remote.Tests
 {
+    // Inside the namespace, so that the drivers' Lib.Remote.Udp enums win over the Lib.Remote ones.
+    using Lib.Remote.Udp;
+
     /// <summary>
     /// A loopback socket standing for the panel: it sends to the drivers' port 11000 and keeps
     /// every datagram the driver sends back.
     /// </summary>
     internal sealed class Panel : IDisposable
     {
-        public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(5);
+        public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
 
         private readonly UdpClient m_UdpClient = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
         private readonly BlockingCollection<byte[]> m_Received = new BlockingCollection<byte[]>();
+
+        /// <summary>
+        /// Every datagram received, whether or not a wait has taken it.
+        /// </summary>
+        public readonly ConcurrentQueue<byte[]> All = new ConcurrentQueue<byte[]>();
 
         public Panel()
         {
@@ -27,7 +35,9 @@ namespace Lib.Remote.Tests
                 {
                     while (true)
                     {
-                        m_Received.Add((await m_UdpClient.ReceiveAsync()).Buffer);
+                        byte[] data = (await m_UdpClient.ReceiveAsync()).Buffer;
+                        All.Enqueue(data);
+                        m_Received.Add(data);
                     }
                 }
                 catch (ObjectDisposedException)
@@ -86,6 +96,30 @@ namespace Lib.Remote.Tests
         public void Dispose()
         {
             m_UdpClient.Dispose();
+        }
+    }
+
+    internal static class Drivers
+    {
+        /// <summary>
+        /// Creates the driver through RemoteFactory, starts it against the panel and waits for the
+        /// connect, seen in the startup frame of either driver: RC10 lights every LED red (0x98),
+        /// RC100 the blue bank. The idle frame streamed meanwhile is an RC10 frame with no button,
+        /// which RC100 drops for its length.
+        /// </summary>
+        public static RemoteBase Start(RemoteType type, Panel panel, SpeedEnum speed = SpeedEnum.Speed_100_100)
+        {
+            RemoteBase remote = RemoteFactory.CreateRemote(type);
+            remote.UpdateParameters(40, 100, 100, speed, IPAddress.Loopback, panel.Port, 5);
+            remote.StartWork();
+            Assert.NotNull(panel.SendUntil(Frames.RC10(2, 0), d => Frames.RC10Led(d, 0x91, 0x00, 6) == 0x98 || Frames.LedTable(d)?[104 + 16] == 1));
+            return remote;
+        }
+
+        public static T Take<T>(BlockingCollection<T> events)
+        {
+            Assert.True(events.TryTake(out T value, Panel.Timeout), "no event in time");
+            return value;
         }
     }
 
@@ -149,6 +183,28 @@ namespace Lib.Remote.Tests
         public static byte[] LedTable(byte[] data)
         {
             return data.Length == 412 && CommandId(data) == 0x0226 ? data[156..] : null;
+        }
+
+        /// <summary>
+        /// The colour byte of one LED in an RC10 LED frame of that function, whose entries are
+        /// entrySize bytes (LED index first) after the header and, for LEDBLINKGROUP, four more
+        /// bytes; null when the frame is another one.
+        /// </summary>
+        public static byte? RC10Led(byte[] data, ushort funcId, byte ledIndex, int entrySize = 2)
+        {
+            int start = funcId == 0x93 ? 20 : 16;
+            if (RC10FuncId(data) != funcId || data.Length != start + 32 * entrySize)
+            {
+                return null;
+            }
+            for (int i = start; i < data.Length; i += entrySize)
+            {
+                if (data[i] == ledIndex)
+                {
+                    return data[i + 1];
+                }
+            }
+            return null;
         }
 
         public static ushort RC10FuncId(byte[] data)

@@ -1,4 +1,4 @@
-using System.Net;
+using System.Collections.Concurrent;
 using Xunit;
 
 namespace Lib.Remote.Tests
@@ -9,20 +9,10 @@ namespace Lib.Remote.Tests
     public class RC10Tests
     {
         private const ushort BTNSTATE = 2;
+        private const ushort JOG = 3;
+        private const ushort TBAR = 6;
         private const ushort LEDSWITCH = 0x91;
-
-        /// <summary>
-        /// Starts the driver against the panel and waits for the connect, seen in the startup
-        /// frame that lights every LED red (0x98) in 6-byte entries.
-        /// </summary>
-        private static RemoteBase Start(Panel panel)
-        {
-            RemoteBase remote = RemoteFactory.CreateRemote(RemoteType.RC10);
-            remote.UpdateParameters(40, 100, 100, SpeedEnum.Speed_100_100, IPAddress.Loopback, panel.Port, 5);
-            remote.StartWork();
-            Assert.NotNull(panel.SendUntil(Frames.RC10(BTNSTATE, 0), d => IsLightAll(d, 0x98)));
-            return remote;
-        }
+        private const ushort LEDBLINKGROUP = 0x93;
 
         /// <summary>
         /// A LEDSWITCH frame with a 6-byte entry for each of the 32 buttons, all of one colour.
@@ -47,11 +37,97 @@ namespace Lib.Remote.Tests
         public void Dispose_SendsTheAllOffLedSwitchFrameListingEveryButton()
         {
             using Panel panel = new Panel();
-            RemoteBase remote = Start(panel);
+            RemoteBase remote = Drivers.Start(RemoteType.RC10, panel);
 
             remote.Dispose();
 
             Assert.NotNull(panel.WaitFor(d => IsLightAll(d, 0x18)));
+        }
+
+        [Fact]
+        public void Buttons_ABitSetRaisesButtonDownForItsButtonAndClearingItButtonUp()
+        {
+            using Panel panel = new Panel();
+            using RemoteBase remote = Drivers.Start(RemoteType.RC10, panel);
+            BlockingCollection<string> events = new BlockingCollection<string>();
+            remote.ButtonDown = button => events.Add("down " + button);
+            remote.ButtonUp = button => events.Add("up " + button);
+
+            // Panel bits 0-15 land in the low word's upper half, 16-31 in the high word.
+            panel.Send(Frames.RC10(BTNSTATE, 1u << 2));
+            panel.Send(Frames.RC10(BTNSTATE, 0));
+            panel.Send(Frames.RC10(BTNSTATE, 1u << 25));
+
+            Assert.Equal("down SWITCH_1", Drivers.Take(events));
+            Assert.Equal("up SWITCH_1", Drivers.Take(events));
+            Assert.Equal("down SWITCH_PLAY", Drivers.Take(events));
+        }
+
+        [Fact]
+        public void Frames_OfAnotherIdentityOrVersionAreIgnored()
+        {
+            using Panel panel = new Panel();
+            using RemoteBase remote = Drivers.Start(RemoteType.RC10, panel);
+            BlockingCollection<RemoteButtonEnum> downs = new BlockingCollection<RemoteButtonEnum>();
+            remote.ButtonDown = downs.Add;
+            byte[] otherIdentity = Frames.RC10(BTNSTATE, 1u << 1);
+            otherIdentity[0] ^= 0xFF;
+            byte[] otherVersion = Frames.RC10(BTNSTATE, 1u << 2);
+            otherVersion[13] = 0x02;
+
+            panel.Send(otherIdentity);
+            panel.Send(otherVersion);
+            panel.Send(Frames.RC10(BTNSTATE, 1u << 0));
+
+            Assert.Equal(RemoteButtonEnum.SWITCH_ESC, Drivers.Take(downs));
+        }
+
+        [Fact]
+        public void DialAndLever_RaiseDialStepDialMoveAndTheMappedLeverSpeed()
+        {
+            using Panel panel = new Panel();
+            using RemoteBase remote = Drivers.Start(RemoteType.RC10, panel);
+            BlockingCollection<bool> steps = new BlockingCollection<bool>();
+            BlockingCollection<int> moves = new BlockingCollection<int>();
+            BlockingCollection<int> speeds = new BlockingCollection<int>();
+            remote.DialStep = steps.Add;
+            remote.DialMove = move =>
+            {
+                if (move != 0)
+                {
+                    moves.Add(move);
+                }
+            };
+            remote.LeverMove = (speed, veryLow, veryHigh) => speeds.Add(speed);
+
+            // The first dial position sets the baseline and the first change after a connect is
+            // not counted; the lever's first position is its baseline.
+            panel.Send(Frames.RC10(JOG, 100));
+            panel.Send(Frames.RC10(JOG, 200));
+            panel.Send(Frames.RC10(JOG, 300));
+            panel.Send(Frames.RC10(TBAR, 509));
+            panel.Send(Frames.RC10(TBAR, 229));
+
+            Assert.True(Drivers.Take(steps));
+            Assert.Equal(100, Drivers.Take(moves));
+            // Travel 1018, zero zone 100: reverse runs over 0-459, so 229 is (229 - 459) * 600 / 459.
+            Assert.Equal(-300, Drivers.Take(speeds));
+        }
+
+        [Fact]
+        public void Leds_ActivateLedBlinkAndHeartBeatShowInTheLedFrames()
+        {
+            using Panel panel = new Panel();
+            using RemoteBase remote = Drivers.Start(RemoteType.RC10, panel);
+
+            remote.ActivateLed(RemoteButtonEnum.SWITCH_PLAY, RalmetroColorEnum.Green, RalmetroBlinkEnum.No);
+            remote.ActivateLed(RemoteButtonEnum.SWITCH_IN, RalmetroColorEnum.Red, RalmetroBlinkEnum.Fast);
+            Assert.NotNull(panel.WaitFor(d => Frames.RC10Led(d, LEDSWITCH, 0x19) == 0x58 && Frames.RC10Led(d, LEDSWITCH, 0x1D) == 0x18));
+            Assert.NotNull(panel.WaitFor(d => Frames.RC10Led(d, LEDBLINKGROUP, 0x1D) == 0x80 && Frames.RC10Led(d, LEDBLINKGROUP, 0x19) == 0x00));
+
+            remote.SetHeartBeat(new List<RemoteButtonEnum> { RemoteButtonEnum.SWITCH_LIVE });
+            Assert.NotNull(panel.WaitFor(d => Frames.RC10Led(d, LEDSWITCH, 0x18) == 0xD8));
+            Assert.NotNull(panel.WaitFor(d => Frames.RC10Led(d, LEDSWITCH, 0x18) == 0x18));
         }
     }
 }
