@@ -57,7 +57,7 @@ namespace Lib.Remote.Tests
         }
 
         /// <summary>
-        /// The first datagram from now on that matches, or null when none comes in time.
+        /// The next matching datagram that no wait has taken yet, or null when none comes in time.
         /// </summary>
         public byte[] WaitFor(Func<byte[], bool> match)
         {
