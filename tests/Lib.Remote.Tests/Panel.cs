@@ -116,6 +116,20 @@ namespace Lib.Remote.Tests
             return remote;
         }
 
+        /// <summary>
+        /// A DialMove handler that keeps the moves and leaves out the drivers' stop reports (0).
+        /// </summary>
+        public static Action<int> AddMoves(BlockingCollection<int> moves)
+        {
+            return move =>
+            {
+                if (move != 0)
+                {
+                    moves.Add(move);
+                }
+            };
+        }
+
         public static T Take<T>(BlockingCollection<T> events)
         {
             Assert.True(events.TryTake(out T value, Panel.Timeout), "no event in time");

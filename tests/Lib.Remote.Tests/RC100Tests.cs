@@ -31,13 +31,7 @@ namespace Lib.Remote.Tests
             BlockingCollection<int> speeds = new BlockingCollection<int>();
             remote.ButtonDown = button => buttons.Add("down " + button);
             remote.ButtonUp = button => buttons.Add("up " + button);
-            remote.DialMove = move =>
-            {
-                if (move != 0)
-                {
-                    moves.Add(move);
-                }
-            };
+            remote.DialMove = Drivers.AddMoves(moves);
             remote.LeverMove = (speed, veryLow, veryHigh) => speeds.Add(speed);
 
             Assert.Contains(panel.All, d => Frames.CommandId(d) == 0x0083);

@@ -91,13 +91,7 @@ namespace Lib.Remote.Tests
             BlockingCollection<int> moves = new BlockingCollection<int>();
             BlockingCollection<int> speeds = new BlockingCollection<int>();
             remote.DialStep = steps.Add;
-            remote.DialMove = move =>
-            {
-                if (move != 0)
-                {
-                    moves.Add(move);
-                }
-            };
+            remote.DialMove = Drivers.AddMoves(moves);
             remote.LeverMove = (speed, veryLow, veryHigh) => speeds.Add(speed);
 
             // The first dial position sets the baseline and the first change after a connect is

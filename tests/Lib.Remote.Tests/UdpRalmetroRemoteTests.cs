@@ -32,13 +32,7 @@ namespace Lib.Remote.Tests
             BlockingCollection<int> moves = new BlockingCollection<int>();
             remote.ConnectedChanged = connected.Add;
             remote.ButtonDown = downs.Add;
-            remote.DialMove = move =>
-            {
-                if (move != 0)
-                {
-                    moves.Add(move);
-                }
-            };
+            remote.DialMove = Drivers.AddMoves(moves);
             remote.StartWork(IPAddress.Loopback, panel.Port);
 
             // The keep-alive table (all 0xFF) comes after the first 500 ms pass: still no connect
