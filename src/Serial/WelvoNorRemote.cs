@@ -101,8 +101,8 @@ namespace Lib.Remote.Serial
                 {
                     if (_NewData[5] == 0x01)
                     {
-                        // ButtonOldData is never written after it is created, so every bit reads
-                        // as "was up". Any set bit therefore counts as a new press.
+                        // ButtonOldData keeps the last button frame, so a held button reads as
+                        // "was down" and only a newly set bit counts as a press.
                         if (ButtonOldData == null)
                         {
                             ButtonOldData = new byte[14];
@@ -118,6 +118,7 @@ namespace Lib.Remote.Serial
                                 break;
                             }
                         }
+                        Array.Copy(_NewData, ButtonOldData, 14);
                     }
                     else if (_NewData[5] == 0x02)
                     {

@@ -24,7 +24,7 @@ namespace Lib.Remote.Tests
         }
 
         [Fact]
-        public void Input_ButtonFrameRaisesItsFirstSetButtonAndLeverFramePassesBytes12And13()
+        public void Input_ButtonFrameRaisesItsFirstNewlySetButtonAndLeverFramePassesBytes12And13()
         {
             using WelvoNorRemote remote = new WelvoNorRemote(true);
             List<WelvoNorRemoteButtonEnum> downs = new List<WelvoNorRemoteButtonEnum>();
@@ -40,8 +40,12 @@ namespace Lib.Remote.Tests
             buttons[7] = 0x10;
             Present(remote, buttons);
             Present(remote, Frame(0x02, 5, 128));
+            // Held buttons raise nothing again and don't hide a new press of another.
+            Present(remote, buttons);
+            Present(remote, Frame(0x01, 0x02, 0x00));
+            Present(remote, buttons);
 
-            Assert.Equal(new[] { WelvoNorRemoteButtonEnum.Button0110 }, downs);
+            Assert.Equal(new[] { WelvoNorRemoteButtonEnum.Button0110, WelvoNorRemoteButtonEnum.Button0901 }, downs);
             Assert.Equal(new[] { (5, 128) }, levers);
         }
 
