@@ -75,8 +75,8 @@ namespace Lib.Remote.Serial
         }
 
         /// <summary>
-        /// On each connect, jog state is reset, so the next absolute dial position only sets the
-        /// baseline and does not produce a jump.
+        /// On each connect, jog state and any unsent jog sum are reset, so the next absolute dial
+        /// position only sets the baseline and does not produce a jump.
         /// </summary>
         protected override void SetIsConnected(bool _IsConnected)
         {
@@ -84,6 +84,7 @@ namespace Lib.Remote.Serial
             {
                 if (_IsConnected)
                 {
+                    m_JogValue = 0;
                     m_JogValueIsIncremented = false;
                     m_JogZeroIsNotSended = false;
                     m_FirstValue = true;
@@ -149,8 +150,8 @@ namespace Lib.Remote.Serial
 
         /// <summary>
         /// Adds the dial step, working out a wrap-around from the absolute positions. A step from
-        /// near 255 to near 0 counts as forward. Example: previous 250, new 5 gives 5 - 250 + 255 =
-        /// 10.
+        /// near 255 to near 0 counts as forward. Example: previous 250, new 5 gives 5 - 250 + 256 =
+        /// 11.
         /// </summary>
         private void IncrementJogValue(byte _PreviousAbsolutePosition, byte _NewAbsolutePosition)
         {
@@ -161,12 +162,12 @@ namespace Lib.Remote.Serial
                 // Otherwise the plain difference is used.
                 if (_NewAbsolutePosition > 192 && _PreviousAbsolutePosition < 64)
                 {
-                    // Example: previous 5, new 250 gives 250 - 5 - 255 = -10.
-                    valuetoAdd = _NewAbsolutePosition - _PreviousAbsolutePosition - 255;
+                    // Example: previous 5, new 250 gives 250 - 5 - 256 = -11.
+                    valuetoAdd = _NewAbsolutePosition - _PreviousAbsolutePosition - 256;
                 }
                 else if (_NewAbsolutePosition < 64 && _PreviousAbsolutePosition > 192)
                 {
-                    valuetoAdd = _NewAbsolutePosition - _PreviousAbsolutePosition + 255;
+                    valuetoAdd = _NewAbsolutePosition - _PreviousAbsolutePosition + 256;
                 }
                 else
                 {
@@ -179,7 +180,7 @@ namespace Lib.Remote.Serial
                     Console.WriteLine("Weird increment on " + valuetoAdd + " - " + _NewAbsolutePosition + " - " + _PreviousAbsolutePosition);
                 }
 
-                m_JogValue += valuetoAdd;
+                Interlocked.Add(ref m_JogValue, valuetoAdd);
                 m_JogValueIsIncremented = true;
                 m_JogZeroIsNotSended = true;
                 m_PreviousAbsolutePosition = _NewAbsolutePosition;
@@ -205,20 +206,20 @@ namespace Lib.Remote.Serial
                 {
                     try
                     {
-                        // m_JogValue is also written from the receive thread without a lock, so a
-                        // step that arrives between the Invoke and the reset to 0 can be lost.
+                        // m_JogValue is also written from the receive thread, so the flag is
+                        // cleared first and the sum is taken and reset to 0 in one step: a step
+                        // that arrives meanwhile sets the flag again and goes out on a later pass.
                         if (m_JogValueIsIncremented)
                         {
                             if (m_flipFlap)
                             {
-
+                                m_JogValueIsIncremented = false;
+                                int jogValue = Interlocked.Exchange(ref m_JogValue, 0);
                                 if (DialMove != null)
                                 {
                                     // The same sum is passed as both arguments.
-                                    DialMove.Invoke(m_JogValue, m_JogValue);
+                                    DialMove.Invoke(jogValue, jogValue);
                                 }
-                                m_JogValue = 0;
-                                m_JogValueIsIncremented = false;
                             }
                             m_flipFlap = !m_flipFlap;
                         }
