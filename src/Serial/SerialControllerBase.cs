@@ -156,8 +156,8 @@ namespace Lib.Remote.Serial
                                 {
                                     SetIsConnected(false);
 
-                                    // OpenPort replaces m_SerialPort with a new instance and does
-                                    // not dispose the previous one.
+                                    // OpenPort disposes the previous m_SerialPort and replaces it
+                                    // with a new instance.
                                     if (OpenPort(m_SerialSettings))
                                     {
                                         Console.WriteLine("connection on COM" + (m_SerialSettings.PortNb + 1).ToString() + " is OK");
@@ -230,6 +230,10 @@ namespace Lib.Remote.Serial
 
             try
             {
+                if (m_SerialPort != null)
+                {
+                    m_SerialPort.Dispose();
+                }
                 m_SerialPort = new global::System.IO.Ports.SerialPort("COM" + (settings.PortNb + 1).ToString(),
                                                                        (int)settings.BaudRate, settings.Parity,
                                                                        (int)settings.DataBits);
@@ -369,14 +373,14 @@ namespace Lib.Remote.Serial
         }
 
         /// <summary>
-        /// Writes to the real port if one exists and then always mirrors the data to
+        /// Writes to the real port if one is open and then always mirrors the data to
         /// VirtualWriteData. Exceptions are logged and not rethrown.
         /// </summary>
         protected void WriteData(byte[] data, int size)
         {
             try
             {
-                if (m_SerialPort != null)
+                if (m_SerialPort != null && m_SerialPort.IsOpen)
                 {
                     string hexValue = "Write to Serial : ";
                     foreach (var item in data)
