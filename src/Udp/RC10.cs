@@ -590,9 +590,9 @@ namespace Lib.Remote.Udp
             List<byte> message = new List<byte>();
             try
             {
-                // The buffer is reused for every button. Only bytes 0 and 1 are set; the last four
-                // stay zero, so each entry is six bytes.
-                byte[] data = new byte[6];
+                // The buffer is reused for every button: LED index and colour, the same two-byte
+                // entries that LightLed sends.
+                byte[] data = new byte[2];
                 foreach (var v in m_ButtonLayouts)
                 {
                     data[0] = GetLedIndex(v.Key);

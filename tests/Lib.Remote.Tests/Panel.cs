@@ -112,7 +112,7 @@ namespace Lib.Remote.Tests
             RemoteBase remote = RemoteFactory.CreateRemote(type);
             remote.UpdateParameters(40, 100, 100, speed, IPAddress.Loopback, panel.Port, 5);
             remote.StartWork();
-            Assert.NotNull(panel.SendUntil(Frames.RC10(2, 0), d => Frames.RC10Led(d, 0x91, 0x00, 6) == 0x98 || Frames.LedTable(d)?[104 + 16] == 1));
+            Assert.NotNull(panel.SendUntil(Frames.RC10(2, 0), d => Frames.RC10Led(d, 0x91, 0x00) == 0x98 || Frames.LedTable(d)?[104 + 16] == 1));
             return remote;
         }
 
@@ -201,17 +201,17 @@ namespace Lib.Remote.Tests
 
         /// <summary>
         /// The colour byte of one LED in an RC10 LED frame of that function, whose entries are
-        /// entrySize bytes (LED index first) after the header and, for LEDBLINKGROUP, four more
-        /// bytes; null when the frame is another one.
+        /// LED index and colour after the header and, for LEDBLINKGROUP, four more bytes; null
+        /// when the frame is another one.
         /// </summary>
-        public static byte? RC10Led(byte[] data, ushort funcId, byte ledIndex, int entrySize = 2)
+        public static byte? RC10Led(byte[] data, ushort funcId, byte ledIndex)
         {
             int start = funcId == 0x93 ? 20 : 16;
-            if (RC10FuncId(data) != funcId || data.Length != start + 32 * entrySize)
+            if (RC10FuncId(data) != funcId || data.Length != start + 32 * 2)
             {
                 return null;
             }
-            for (int i = start; i < data.Length; i += entrySize)
+            for (int i = start; i < data.Length; i += 2)
             {
                 if (data[i] == ledIndex)
                 {

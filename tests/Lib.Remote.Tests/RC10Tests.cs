@@ -15,17 +15,18 @@ namespace Lib.Remote.Tests
         private const ushort LEDBLINKGROUP = 0x93;
 
         /// <summary>
-        /// A LEDSWITCH frame with a 6-byte entry for each of the 32 buttons, all of one colour.
+        /// A LEDSWITCH frame with an index and colour pair for each of the 32 buttons, all of one
+        /// colour.
         /// </summary>
         private static bool IsLightAll(byte[] data, byte color)
         {
-            if (Frames.RC10FuncId(data) != LEDSWITCH || data.Length != 16 + 32 * 6)
+            if (Frames.RC10FuncId(data) != LEDSWITCH || data.Length != 16 + 32 * 2)
             {
                 return false;
             }
-            for (int i = 16; i < data.Length; i += 6)
+            for (int i = 16; i < data.Length; i += 2)
             {
-                if (data[i] != (i - 16) / 6 || data[i + 1] != color)
+                if (data[i] != (i - 16) / 2 || data[i + 1] != color)
                 {
                     return false;
                 }
@@ -38,6 +39,9 @@ namespace Lib.Remote.Tests
         {
             using Panel panel = new Panel();
             RemoteBase remote = Drivers.Start(RemoteType.RC10, panel);
+            // A lit LED, so that the LED frames sent until Dispose are not all off.
+            remote.ActivateLed(RemoteButtonEnum.SWITCH_ESC, RalmetroColorEnum.Green, RalmetroBlinkEnum.No);
+            Assert.NotNull(panel.WaitFor(d => Frames.RC10Led(d, LEDSWITCH, 0x00) == 0x58));
 
             remote.Dispose();
 
