@@ -177,11 +177,10 @@ namespace Lib.Remote.Udp
 
 							m_DoAliveCounter++;
 
-							// Once the counter reaches 20, about ten seconds after connecting,
-							// Init runs on every pass, since the counter is reset only when the
-							// socket is rebuilt.
+							// Init runs again every 20 passes, about every ten seconds.
 							if (m_DoAliveCounter >= 20)
 							{
+								m_DoAliveCounter = 0;
 								Init();
 							}
 						}

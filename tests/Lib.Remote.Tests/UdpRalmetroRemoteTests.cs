@@ -33,6 +33,7 @@ namespace Lib.Remote.Tests
             remote.ConnectedChanged = connected.Add;
             remote.ButtonDown = downs.Add;
             remote.DialMove = Drivers.AddMoves(moves);
+            DateTime started = DateTime.Now;
             remote.StartWork(IPAddress.Loopback, panel.Port);
 
             // The keep-alive table (all 0xFF) comes after the first 500 ms pass: still no connect
@@ -47,6 +48,15 @@ namespace Lib.Remote.Tests
 
             remote.ActivateLed(UdpRalmetroRemoteButtonEnum.SWITCH_F1, RalmetroColorEnum.Green, RalmetroBlinkEnum.No);
             Assert.NotNull(panel.WaitFor(d => Frames.LedTable(d)?[0x10 + 52] == 1));
+
+            // Init (0x0083 first) runs on connect and again every 20 passes of 500 ms, not on
+            // every pass after the first 20.
+            while (DateTime.Now < started.AddSeconds(12))
+            {
+                panel.Send(Frames.Buttons(1));
+                Thread.Sleep(500);
+            }
+            Assert.InRange(panel.All.Count(d => Frames.CommandId(d) == 0x0083), 1, 2);
 
             // The first dial position sets the baseline and the first change is not counted.
             panel.Send(Frames.Status(100, 460));
