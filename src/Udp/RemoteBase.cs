@@ -377,7 +377,7 @@ namespace Lib.Remote.Udp
                     tPos -= tSpeedCalMin;
                     speed = (int)(tPos * tMinFactor);
                 }
-                else if (tPos > tSpeedCalMax)
+                else if (tPos > (m_tbarValue - tSpeedCalMax))
                 {
                     // The zero zone and the reverse length are removed so that forward speed
                     // starts at 0 just past the dead zone.
