@@ -494,11 +494,11 @@ namespace Lib.Remote.Udp
                 // no step.
                 if (increment > 50)
                 {
-                    DialStep.Invoke(true);
+                    DialStep?.Invoke(true);
                 }
                 else if (increment < -50)
                 {
-                    DialStep.Invoke(false);
+                    DialStep?.Invoke(false);
                 }
             }
             else
@@ -512,7 +512,7 @@ namespace Lib.Remote.Udp
             if (!m_FirstIncrementJogValue)
             {
                 int increment = GetIncrement(previousAbsolutePosition, newAbsolutePosition);
-                m_JogValue += increment;
+                Interlocked.Add(ref m_JogValue, increment);
                 // The jog is flagged while movement continues, and also while a non-zero sum is
                 // still waiting to be sampled.
                 if (increment != 0 || m_JogValue != 0)
@@ -533,15 +533,15 @@ namespace Lib.Remote.Udp
             {
                 // The dial position wraps inside a signed 16-bit range. A jump from negative to a
                 // large positive value, or the reverse, is taken as a wrap and corrected by
-                // 0xFFFF. For example, previous -32760 and new 32760 gives 32760 + 32760 - 65535 =
-                // -15, a small backward move.
+                // 0x10000. For example, previous -32760 and new 32760 gives 32760 + 32760 - 65536 =
+                // -16, a small backward move.
                 if (newAbsolutePosition > 0 && previousAbsolutePosition < 0 && Math.Abs(newAbsolutePosition) > 0x3FFF)
                 {
-                    increment = newAbsolutePosition - previousAbsolutePosition - 0xFFFF;
+                    increment = newAbsolutePosition - previousAbsolutePosition - 0x10000;
                 }
                 else if (newAbsolutePosition < 0 && previousAbsolutePosition > 0 && Math.Abs(newAbsolutePosition) > 0x3FFF)
                 {
-                    increment = newAbsolutePosition - previousAbsolutePosition + 0xFFFF;
+                    increment = newAbsolutePosition - previousAbsolutePosition + 0x10000;
                 }
                 else
                 {
@@ -552,8 +552,8 @@ namespace Lib.Remote.Udp
                 // so a glitch cannot make the dial jump.
                 if (Math.Abs(increment) > 1000)
                 {
-                    increment = 0;
                     Console.WriteLine("Weird increment on " + increment.ToString() + " - " + newAbsolutePosition.ToString() + " - " + previousAbsolutePosition.ToString());
+                    increment = 0;
                 }
             }
             catch(Exception ex)
@@ -636,9 +636,7 @@ namespace Lib.Remote.Udp
                         // The flag is cleared before the value is read, so an increment that
                         // arrives in between sets it again and is picked up on the next pass.
                         m_JogValueIsIncremented = false;
-                        int value = m_JogValue;
-
-                        m_JogValue = 0;
+                        int value = Interlocked.Exchange(ref m_JogValue, 0);
 
                         if (value != 0)
                         {

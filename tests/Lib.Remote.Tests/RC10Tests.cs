@@ -110,6 +110,16 @@ namespace Lib.Remote.Tests
             Assert.Equal(100, Drivers.Take(moves));
             // Travel 1018, zero zone 100: reverse runs over 0-459, so 229 is (229 - 459) * 600 / 459.
             Assert.Equal(-300, Drivers.Take(speeds));
+
+            // A turn while DialStep is unset still moves the step baseline: the small turn after
+            // it raises no step.
+            remote.DialStep = null;
+            panel.Send(Frames.RC10(JOG, 400));
+            Assert.Equal(100, Drivers.Take(moves));
+            remote.DialStep = steps.Add;
+            panel.Send(Frames.RC10(JOG, 410));
+            Assert.Equal(10, Drivers.Take(moves));
+            Assert.Empty(steps);
         }
 
         [Fact]
