@@ -747,9 +747,9 @@ namespace Lib.Remote.Udp
         }
 
         /// <summary>
-        /// A new connection drops stored positions and light state. Otherwise the first reading
-        /// after reconnecting would be compared with stale values and could produce a huge jog or
-        /// step.
+        /// A new connection drops stored positions, the unsent jog and light state. Otherwise the
+        /// first reading after reconnecting would be compared with stale values and could produce
+        /// a huge jog or step.
         /// </summary>
         protected override void SetIsConnected(bool _IsConnected)
         {
@@ -758,6 +758,7 @@ namespace Lib.Remote.Udp
                 if (_IsConnected)
                 {
 
+                    m_JogValue = 0;
                     m_JogValueIsIncremented = false;
                     m_JogZeroIsNotSended = false;
                     m_FirstIncrementJogValue = true;
@@ -1064,12 +1065,12 @@ namespace Lib.Remote.Udp
                 Int32 iIncrement = GetIncrement(_PreviousAbsolutePosition, _NewAbsolutePosition);
                 if (iIncrement > 50)
                 {
-                    DialStep(true);
+                    DialStep?.Invoke(true);
                     m_PreviousStepPosition = _NewAbsolutePosition;
                 }
                 else if (iIncrement < -50)
                 {
-                    DialStep(false);
+                    DialStep?.Invoke(false);
                     m_PreviousStepPosition = _NewAbsolutePosition;
                 }
             }
@@ -1089,7 +1090,7 @@ namespace Lib.Remote.Udp
             if (!m_FirstIncrementJogValue)
             {
                 Int32 iIncrement = GetIncrement(_PreviousAbsolutePosition, _NewAbsolutePosition);
-                m_JogValue += iIncrement;
+                Interlocked.Add(ref m_JogValue, iIncrement);
                 if (iIncrement != 0)
                 {
                     m_JogValueIsIncremented = true;
@@ -1107,8 +1108,7 @@ namespace Lib.Remote.Udp
         /// <summary>
         /// Counter difference that allows for 16-bit wrap. A sign change where the new value is
         /// larger than 16383 in magnitude is counted as a wrap: previous -32000 and new 32000 give
-        /// 64000 - 65535 = -1535. The adjustment is 65535, not 65536, so every wrap is one count
-        /// off. Results larger than 1000 in magnitude are set to 0.
+        /// 64000 - 65536 = -1536. Results larger than 1000 in magnitude are set to 0.
         /// </summary>
         private Int32 GetIncrement(Int16 _PreviousAbsolutePosition, Int16 _NewAbsolutePosition)
         {
@@ -1118,13 +1118,13 @@ namespace Lib.Remote.Udp
                 if (_NewAbsolutePosition > 0 && _PreviousAbsolutePosition < 0 && Math.Abs(_NewAbsolutePosition) > 16383)
                 {
                     // Revient de l'autre côté de zéro
-                    iIncrement = _NewAbsolutePosition - _PreviousAbsolutePosition - 65535;
+                    iIncrement = _NewAbsolutePosition - _PreviousAbsolutePosition - 65536;
                     Logger.Info("GetIncrement", "Special GetIncrement (-) - increment : " + iIncrement.ToString() + " - new : " + _NewAbsolutePosition.ToString() + " -  previous :" + _PreviousAbsolutePosition.ToString(), null);
                 }
                 else if (_NewAbsolutePosition < 0 && _PreviousAbsolutePosition > 0 && Math.Abs(_NewAbsolutePosition) > 16383)
                 {
                     // Revient de l'autre côté de zéro
-                    iIncrement = _NewAbsolutePosition - _PreviousAbsolutePosition + 65535;
+                    iIncrement = _NewAbsolutePosition - _PreviousAbsolutePosition + 65536;
                     Logger.Info("GetIncrement", "Special GetIncrement (+) - increment : " + iIncrement.ToString() + " - new : " + _NewAbsolutePosition.ToString() + " -  previous :" + _PreviousAbsolutePosition.ToString(), null);
                 }
                 else
@@ -1135,8 +1135,8 @@ namespace Lib.Remote.Udp
 
                 if (Math.Abs(iIncrement) > 1000)
                 {
-                    iIncrement = 0;
                     Console.WriteLine("Weird increment on " + iIncrement.ToString() + " - " + _NewAbsolutePosition.ToString() + " - " + _PreviousAbsolutePosition.ToString());
+                    iIncrement = 0;
                 }
             }
             catch (Exception _Ex)
@@ -1163,9 +1163,11 @@ namespace Lib.Remote.Udp
                     {
                         if (m_JogValueIsIncremented)
                         {
-                            DialMove?.Invoke(m_JogValue);
-                            m_JogValue = 0;
+                            // The receive thread adds to m_JogValue, so the flag is cleared first
+                            // and the sum is taken and reset in one step.
                             m_JogValueIsIncremented = false;
+                            int jogValue = Interlocked.Exchange(ref m_JogValue, 0);
+                            DialMove?.Invoke(jogValue);
                             m_JogZeroIsNotSended = true;
                         }
                         else if (m_JogZeroIsNotSended)
