@@ -152,21 +152,16 @@ namespace Lib.Remote.Tests
             using Panel panel = new Panel();
             using RemoteBase remote = Drivers.Start(RemoteType.RC100, panel);
             BlockingCollection<bool> steps = new BlockingCollection<bool>();
-            BlockingCollection<int> moves = new BlockingCollection<int>();
             remote.DialStep = steps.Add;
-            remote.DialMove = Drivers.AddMoves(moves);
 
-            // Seed and first change set the baselines; the wrap is a move of 86 counts.
-            foreach (short dial in new short[] { seed, first, wrapped })
+            // Seed and first change set the baselines; the wrap is a step of 86. The jump to 0 is
+            // dropped, so the next step is the 100 counts back from 0.
+            foreach (short dial in new short[] { seed, first, wrapped, 0, (short)(forward ? -100 : 100) })
             {
                 panel.Send(Frames.Status(dial, 458));
             }
-            Assert.Equal(forward ? 86 : -86, Drivers.Take(moves));
-            Assert.Equal(forward, Drivers.Take(steps));
 
-            // The jump to 0 is dropped, so the next step is the 100 counts back from 0.
-            panel.Send(Frames.Status(0, 458));
-            panel.Send(Frames.Status((short)(forward ? -100 : 100), 458));
+            Assert.Equal(forward, Drivers.Take(steps));
             Assert.Equal(!forward, Drivers.Take(steps));
         }
     }

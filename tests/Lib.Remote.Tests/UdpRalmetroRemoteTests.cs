@@ -99,15 +99,15 @@ namespace Lib.Remote.Tests
         }
 
         [Theory]
-        [InlineData(32700, 32750, -32735, true)]
-        [InlineData(-32700, -32750, 32735, false)]
+        [InlineData(32700, 32750, -32700, true)]
+        [InlineData(-32700, -32750, 32700, false)]
         public void Dial_WrapsAcrossThe16BitBoundaryAndDropsJumpsOver1000(short seed, short first, short wrapped, bool forward)
         {
             using UdpRalmetroRemote remote = Create();
             List<bool> steps = new List<bool>();
             remote.DialStep = steps.Add;
 
-            // Seed and first change set the baselines; the wrap is 51 counts, just over a step.
+            // Seed and first change set the baselines; the wrap is a step of 86.
             foreach (short dial in new short[] { seed, first, wrapped })
             {
                 Present(remote, Frames.Status(dial, 460));

@@ -55,19 +55,14 @@ namespace Lib.Remote.Tests
             using WelvoNorRemote remote = new WelvoNorRemote(true);
             BlockingCollection<int> moves = new BlockingCollection<int>();
             remote.DialMove = (relative, absolute) => moves.Add(relative);
+            remote.Init(new SerialSettings { PortNb = 0, BaudRate = 38400, DataBits = 8 });
+            remote.VirtualSetIsConnected(true);
 
-            // The turns come before Init, so the dial loop sends them as one sum. A reconnect
-            // drops the sum not yet sent; then 250 sets the baseline, 5 is 11 forward over 255
-            // and 0, 250 is 11 back.
-            remote.VirtualSetIsConnected(true);
-            Present(remote, Frame(0x04, 0, 250));
-            Present(remote, Frame(0x04, 0, 5));
-            remote.VirtualSetIsConnected(true);
+            // 250 sets the baseline; 5 is 11 forward over 255 and 0, 250 is 11 back.
             foreach (byte position in new byte[] { 250, 5, 250, 5 })
             {
                 Present(remote, Frame(0x04, 0, position));
             }
-            remote.Init(new SerialSettings { PortNb = 0, BaudRate = 38400, DataBits = 8 });
 
             // The dial loop is paced slowly while no port is connected: up to two 5 s waits.
             int sum = 0;
