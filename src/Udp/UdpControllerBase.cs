@@ -158,7 +158,7 @@ namespace Lib.Remote.Udp
 							{
 								ExclusiveAddressUse = false
 							};
-							m_UdpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, true);
+							m_UdpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 							m_UdpClient.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.IpTimeToLive, 128);
 							// Every connection binds local port 11000 on all interfaces, so any
 							// other socket holding that port makes the bind throw; the outer catch
