@@ -36,8 +36,8 @@ namespace Lib.Remote.Udp
         private int m_JogValue = 0;
         private bool m_JogValueIsIncremented = false;
 
-        private readonly AutoResetEvent m_MoveGRE = new AutoResetEvent(false);
         private readonly AutoResetEvent m_MoveARE = new AutoResetEvent(false);
+        private readonly AutoResetEvent m_GetMoveARE = new AutoResetEvent(false);
 
         protected int m_moveRate;
 
@@ -82,7 +82,7 @@ namespace Lib.Remote.Udp
         private bool m_FirstIncrementJogValue = true;
         private bool m_FirstIncrementStep = true;
 
-        private readonly AutoResetEvent m_SendLedMRE = new AutoResetEvent(false);
+        private readonly AutoResetEvent m_SendLedARE = new AutoResetEvent(false);
 
         private readonly List<int> m_JogValues = new List<int>();
         private readonly object m_JogValuesLock = new object();
@@ -145,9 +145,9 @@ namespace Lib.Remote.Udp
                 if (disposing)
                 {
                     base.Dispose(disposing);
-                    m_MoveGRE.Set();
                     m_MoveARE.Set();
-                    m_SendLedMRE.Set();
+                    m_GetMoveARE.Set();
+                    m_SendLedARE.Set();
 
 
                     m_ButtonLayouts.Clear();
@@ -583,7 +583,7 @@ namespace Lib.Remote.Udp
                     values.Clear();
                     lock (m_JogValuesLock)
                     {
-                        values.AddRange(m_JogValues.ToArray());
+                        values.AddRange(m_JogValues);
                         m_JogValues.Clear();
                     }
 
@@ -595,7 +595,7 @@ namespace Lib.Remote.Udp
                         }
                         else
                         {
-                            int total = values.Sum(x => x);
+                            int total = values.Sum();
                             int average = total / values.Count;
                             DialMove?.Invoke(average);
                         }
@@ -607,7 +607,7 @@ namespace Lib.Remote.Udp
 
                     if (ms < m_moveRate)
                     {
-                        m_MoveGRE.WaitOne((int)(m_moveRate - ms));
+                        m_MoveARE.WaitOne((int)(m_moveRate - ms));
                     }
                 }
                 catch (Exception ex)
@@ -659,7 +659,7 @@ namespace Lib.Remote.Udp
                         isDirty = false;
                     }
 
-                    m_MoveARE.WaitOne(m_moveRate);
+                    m_GetMoveARE.WaitOne(m_moveRate);
                 }
                 catch (Exception ex)
                 {
@@ -682,7 +682,7 @@ namespace Lib.Remote.Udp
                 {
                     // LEDs are resent at least once a second, even with no change, and immediately
                     // when any Activate or DeActivate method signals.
-                    m_SendLedMRE.WaitOne(1000);
+                    m_SendLedARE.WaitOne(1000);
                     LightLed();
                 }
                 catch (Exception ex)
@@ -782,7 +782,7 @@ namespace Lib.Remote.Udp
                     {
                         if (led.IsActivate == true)
                         {
-                            if (!m_LedStatus.ContainsKey((led.Button)))
+                            if (!m_LedStatus.ContainsKey(led.Button))
                             {
                                 m_LedStatus.TryAdd(led.Button,
                                     new Tuple<RalmetroColorEnum, RalmetroBlinkEnum>(led.Color, led.Blink));
@@ -809,7 +809,7 @@ namespace Lib.Remote.Udp
             }
             finally
             {
-                m_SendLedMRE.Set();
+                m_SendLedARE.Set();
             }
         }
 
@@ -824,7 +824,7 @@ namespace Lib.Remote.Udp
                     {
                         if (led.IsActivate == true)
                         {
-                            if (!m_LedStatus.ContainsKey((led.Button)))
+                            if (!m_LedStatus.ContainsKey(led.Button))
                             {
                                 m_LedStatus.TryAdd(led.Button,
                                    new Tuple<RalmetroColorEnum, RalmetroBlinkEnum>(led.Color, led.Blink));
@@ -851,7 +851,7 @@ namespace Lib.Remote.Udp
             }
             finally
             {
-                m_SendLedMRE.Set();
+                m_SendLedARE.Set();
             }
         }
 
@@ -874,7 +874,7 @@ namespace Lib.Remote.Udp
             }
             finally
             {
-                m_SendLedMRE.Set();
+                m_SendLedARE.Set();
             }
         }
 
@@ -893,7 +893,7 @@ namespace Lib.Remote.Udp
             }
             finally
             {
-                m_SendLedMRE.Set();
+                m_SendLedARE.Set();
             }
         }
 
@@ -901,7 +901,7 @@ namespace Lib.Remote.Udp
         {
             m_LedStatus.Clear();
 
-            m_SendLedMRE.Set();
+            m_SendLedARE.Set();
         }
 
     }
