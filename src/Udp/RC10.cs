@@ -223,15 +223,15 @@ namespace Lib.Remote.Udp
                         case (ushort)EFuncID.JOG:
                             // Reads four bytes little-endian and keeps the low 16 bits as a signed
                             // value. For example, 0x0001FFFF gives -1.
-                            Int16 valJS = (Int16)BitConverter.ToInt32(data, index);
+                            Int16 jogPosition = (Int16)BitConverter.ToInt32(data, index);
                             index += 4;
-                            ExecuteMove(valJS);
+                            ExecuteMove(jogPosition);
                             break;
                         case (ushort)EFuncID.TBAR:
                             // Lever value is read little-endian at the header end. The offset is
                             // not advanced because nothing follows.
-                            ushort valV = BitConverter.ToUInt16(data, index);
-                            ExecuteLever(valV);
+                            ushort leverPosition = BitConverter.ToUInt16(data, index);
+                            ExecuteLever(leverPosition);
                             break;
                     }
                 }
@@ -258,7 +258,7 @@ namespace Lib.Remote.Udp
         {
             try
             {
-                LightAllLed(0x00);
+                LightAllLed(LED_OFF);
             }
             catch (Exception ex)
             {
@@ -304,8 +304,8 @@ namespace Lib.Remote.Udp
         {
             try
             {
-                // Startup test: the value 1 makes LightAllLed light every LED red.
-                LightAllLed(0x01);
+                // Startup test: LED_ON makes LightAllLed light every LED red.
+                LightAllLed(LED_ON);
             }
             catch (Exception ex)
             {
@@ -408,54 +408,54 @@ namespace Lib.Remote.Udp
                             {
                                 case RalmetroColorEnum.Red:
                                     {
-                                        message.Add(GetColorForBlinck(LedValue.RED));
+                                        message.Add(GetColorForBlink(LedValue.RED));
                                         break;
                                     }
                                 case RalmetroColorEnum.Green:
                                     {
-                                        message.Add(GetColorForBlinck(LedValue.GREEN));
+                                        message.Add(GetColorForBlink(LedValue.GREEN));
                                         break;
                                     }
                                 case RalmetroColorEnum.Blue:
                                     {
-                                        message.Add(GetColorForBlinck(LedValue.REDANDGREEN));
+                                        message.Add(GetColorForBlink(LedValue.REDANDGREEN));
                                         break;
                                     }
                                 case RalmetroColorEnum.Purple:
                                     {
-                                        message.Add(GetColorForBlinck(LedValue.RED));
+                                        message.Add(GetColorForBlink(LedValue.RED));
                                         break;
                                     }
                                 case RalmetroColorEnum.LightBlue:
                                     {
-                                        message.Add(GetColorForBlinck(LedValue.REDANDGREEN));
+                                        message.Add(GetColorForBlink(LedValue.REDANDGREEN));
                                         break;
                                     }
                                 case RalmetroColorEnum.Orange:
                                     {
-                                        message.Add(GetColorForBlinck(LedValue.REDANDGREEN));
+                                        message.Add(GetColorForBlink(LedValue.REDANDGREEN));
                                         break;
                                     }
                                 case RalmetroColorEnum.white:
                                     {
-                                        message.Add(GetColorForBlinck(LedValue.REDANDGREEN));
+                                        message.Add(GetColorForBlink(LedValue.REDANDGREEN));
                                         break;
                                     }
                                 default:
                                     {
-                                        message.Add(GetColorForBlinck(LedValue.REDANDGREEN));
+                                        message.Add(GetColorForBlink(LedValue.REDANDGREEN));
                                         break;
                                     }
                             }
                         }
                         else
                         {
-                            message.Add(GetColorForBlinck(LedValue.OFF));
+                            message.Add(GetColorForBlink(LedValue.OFF));
                         }
                     }
                     else
                     {
-                        message.Add(GetColorForBlinck(LedValue.OFF));
+                        message.Add(GetColorForBlink(LedValue.OFF));
                     }
                 }
 
@@ -491,7 +491,7 @@ namespace Lib.Remote.Udp
         /// <summary>
         /// Blink colour byte. The same red and green bits are used without the 0x18 low bits.
         /// </summary>
-        private static byte GetColorForBlinck(LedValue ledValue)
+        private static byte GetColorForBlink(LedValue ledValue)
         {
             switch (ledValue)
             {
@@ -596,8 +596,8 @@ namespace Lib.Remote.Udp
                 foreach (var v in m_ButtonLayouts)
                 {
                     data[0] = GetLedIndex(v.Key);
-                    // Only 0x01 lights the LEDs; any other value turns them off.
-                    if (cmd == 0x01)
+                    // Only LED_ON lights the LEDs; any other value turns them off.
+                    if (cmd == LED_ON)
                     {
                         data[1] = GetColor(LedValue.RED);
                     }
@@ -642,7 +642,6 @@ namespace Lib.Remote.Udp
         /// </summary>
         protected void SendMsgLed(EFuncID eFunc, List<byte> cmd)
         {
-            List<byte> temp = new();
             List<byte> message = new();
             try
             {
@@ -650,21 +649,20 @@ namespace Lib.Remote.Udp
                 RC10MsgHeader header= new RC10MsgHeader
                 {
                     Identity = MSG_IDENTITY,
-                    MsgID = (uint)0x01,
+                    MsgID = 0x01,
                     FuncID = (ushort)eFunc,
                     Status = 0x00,
                     Version = MSG_VERSION,
                     Reserve = 0x00
                 };
 
-                message.AddRange(cmd);
                 // The cast truncates payloads longer than 65535 bytes.
-                header.Length = (ushort)message.Count;
-                temp.AddRange(header.ToBytes());
-                temp.AddRange(message);
+                header.Length = (ushort)cmd.Count;
+                message.AddRange(header.ToBytes());
+                message.AddRange(cmd);
 
 
-                WriteData(temp.ToArray(), temp.Count);
+                WriteData(message.ToArray(), message.Count);
 
             }
             catch (Exception ex)
