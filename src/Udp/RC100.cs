@@ -369,13 +369,13 @@ internal class RC100 : RemoteBase
             byte[] BootCommand = new byte[256];
             for (int i = 0; i < BootCommand.Length; i++)
             {
-                BootCommand[i] = 0;
+                BootCommand[i] = LED_OFF;
             }
 
             // lightup Blue led
             for (int i = 16; i <= 64; i++)
             {
-                BootCommand[i + 104] = 1;
+                BootCommand[i + (int)RalmetroPadOffsetEnum.Blue] = LED_ON;
             }
 
             // Send cmd to RC100
@@ -424,14 +424,14 @@ internal class RC100 : RemoteBase
             byte[] LedCommand = new byte[256];
             for (int i = 0; i < LedCommand.Length; i++)
             {
-                LedCommand[i] = 00;
+                LedCommand[i] = LED_OFF;
             }
 
             foreach (var btn in m_LedStatus)
             {
-                // The value 1 lights the LED steadily, and LED_BLINK makes it blink. A colour not
+                // LED_ON lights the LED steadily, and LED_BLINK makes it blink. A colour not
                 // listed in the switch leaves the entry at 0.
-                byte ledStatus = 1;
+                byte ledStatus = LED_ON;
 
                 if (btn.Value.Item2 == RalmetroBlinkEnum.Yes)
                 {
@@ -444,30 +444,30 @@ internal class RC100 : RemoteBase
                 switch (btn.Value.Item1)
                 {
                     case RalmetroColorEnum.Red:
-                        LedCommand[((int)btn.Key) + 0] = ledStatus;
+                        LedCommand[(int)btn.Key + (int)RalmetroPadOffsetEnum.Red] = ledStatus;
                         break;
                     case RalmetroColorEnum.Green:
-                        LedCommand[((int)btn.Key) + 52] = ledStatus;
+                        LedCommand[(int)btn.Key + (int)RalmetroPadOffsetEnum.Green] = ledStatus;
                         break;
                     case RalmetroColorEnum.Blue:
-                        LedCommand[((int)btn.Key) + 104] = ledStatus;
+                        LedCommand[(int)btn.Key + (int)RalmetroPadOffsetEnum.Blue] = ledStatus;
                         break;
                     case RalmetroColorEnum.Purple:
-                        LedCommand[((int)btn.Key) + 0] = ledStatus;
-                        LedCommand[((int)btn.Key) + 104] = ledStatus;
+                        LedCommand[(int)btn.Key + (int)RalmetroPadOffsetEnum.Red] = ledStatus;
+                        LedCommand[(int)btn.Key + (int)RalmetroPadOffsetEnum.Blue] = ledStatus;
                         break;
                     case RalmetroColorEnum.LightBlue:
-                        LedCommand[((int)btn.Key) + 52] = ledStatus;
-                        LedCommand[((int)btn.Key) + 104] = ledStatus;
+                        LedCommand[(int)btn.Key + (int)RalmetroPadOffsetEnum.Green] = ledStatus;
+                        LedCommand[(int)btn.Key + (int)RalmetroPadOffsetEnum.Blue] = ledStatus;
                         break;
                     case RalmetroColorEnum.Orange:
-                        LedCommand[((int)btn.Key) + 0] = ledStatus;
-                        LedCommand[((int)btn.Key) + 52] = ledStatus;
+                        LedCommand[(int)btn.Key + (int)RalmetroPadOffsetEnum.Red] = ledStatus;
+                        LedCommand[(int)btn.Key + (int)RalmetroPadOffsetEnum.Green] = ledStatus;
                         break;
                     case RalmetroColorEnum.white:
-                        LedCommand[((int)btn.Key) + 0] = ledStatus;
-                        LedCommand[((int)btn.Key) + 52] = ledStatus;
-                        LedCommand[((int)btn.Key) + 104] = ledStatus;
+                        LedCommand[(int)btn.Key + (int)RalmetroPadOffsetEnum.Red] = ledStatus;
+                        LedCommand[(int)btn.Key + (int)RalmetroPadOffsetEnum.Green] = ledStatus;
+                        LedCommand[(int)btn.Key + (int)RalmetroPadOffsetEnum.Blue] = ledStatus;
                         break;
                 }
             }
@@ -523,7 +523,7 @@ internal class RC100 : RemoteBase
         try
         {
             // Sending all zeros switches every LED off when the panel is closed.
-            LightAllLed(0);
+            LightAllLed(LED_OFF);
         }
         catch (Exception ex)
         {
@@ -547,7 +547,7 @@ internal class RC100 : RemoteBase
                 {
                     // Only the blue entry (key+104) of each heartbeat button is cleared, and every
                     // other LED is sent as LED_DONT_CHANGE. A null list sends nothing.
-                    LedCommand[104 + (int)btn] = 0;
+                    LedCommand[(int)RalmetroPadOffsetEnum.Blue + (int)btn] = LED_OFF;
                 }
 
                 SendMsgLed(LedCommand);
@@ -572,38 +572,38 @@ internal class RC100 : RemoteBase
         {
             RemoteMsg rc100OutMsg = new()
             {
-                lanMsgHeader = BuildMsgLanHeader((ushort)(LanMsgHedV2.Size + MsgHeader.Size + Udp.FMsgOprEvtStsV3.Size))
+                lanMsgHeader = BuildMsgLanHeader((ushort)(LanMsgHedV2.Size + MsgHeader.Size + FMsgOprEvtStsV3.Size))
             };
 
-            FMsgOprEvtStsV3 FMsgOprEvtStsV3 = new();
-            FMsgOprEvtStsV3.header = BuildMsgHeader(FMSG_OprEvtStsV3, ++m_TransactionID, FMsgOprEvtStsV3.Size);
-            FMsgOprEvtStsV3.unitId_1 = DONT_CHECK_ID;
+            FMsgOprEvtStsV3 eventStatusMsg = new();
+            eventStatusMsg.header = BuildMsgHeader(FMSG_OprEvtStsV3, ++m_TransactionID, FMsgOprEvtStsV3.Size);
+            eventStatusMsg.unitId_1 = DONT_CHECK_ID;
 
-            for (int i = 0; i < FMsgOprEvtStsV3.rsv1.Length; i++)
+            for (int i = 0; i < eventStatusMsg.rsv1.Length; i++)
             {
-                FMsgOprEvtStsV3.rsv1[i] = DONT_CHECK_ID;
+                eventStatusMsg.rsv1[i] = DONT_CHECK_ID;
             }
 
-            for (int i = 0; i < FMsgOprEvtStsV3.rsv2.Length; i++)
+            for (int i = 0; i < eventStatusMsg.rsv2.Length; i++)
             {
-                FMsgOprEvtStsV3.rsv2[i] = DONT_CHECK_ID;
+                eventStatusMsg.rsv2[i] = DONT_CHECK_ID;
             }
 
             // The value 11 selects the polling response mode, also used by the status request
             // below.
-            FMsgOprEvtStsV3.responseSendMode = 11; // pooling mode
+            eventStatusMsg.responseSendMode = 11; // pooling mode
 
-            for (int i = 0; i < FMsgOprEvtStsV3.gpiInpMskTbl.Length; i++)
+            for (int i = 0; i < eventStatusMsg.gpiInpMskTbl.Length; i++)
             {
-                FMsgOprEvtStsV3.gpiInpMskTbl[i] = DONT_CHECK_ID;
+                eventStatusMsg.gpiInpMskTbl[i] = DONT_CHECK_ID;
             }
 
-            for (int i = 0; i < FMsgOprEvtStsV3.cnsInpMskTbl.Length; i++)
+            for (int i = 0; i < eventStatusMsg.cnsInpMskTbl.Length; i++)
             {
-                FMsgOprEvtStsV3.cnsInpMskTbl[i] = DONT_CHECK_ID;
+                eventStatusMsg.cnsInpMskTbl[i] = DONT_CHECK_ID;
             }
 
-            rc100OutMsg.cmd = FMsgOprEvtStsV3.ToBytes();
+            rc100OutMsg.cmd = eventStatusMsg.ToBytes();
             byte[] dataToSend = rc100OutMsg.ToBytes();
 
             // The whole message is sent as one datagram of its full length.
@@ -624,46 +624,46 @@ internal class RC100 : RemoteBase
         {
             RemoteMsg rc100OutMsg = new()
             {
-                lanMsgHeader = BuildMsgLanHeader((ushort)(LanMsgHedV2.Size + MsgHeader.Size + Udp.FMsgRtsUnitV3.Size))
+                lanMsgHeader = BuildMsgLanHeader((ushort)(LanMsgHedV2.Size + MsgHeader.Size + FMsgRtsUnitV3.Size))
             };
 
-            FMsgRtsUnitV3 FMsgRtsUnitV3 = new();
-            FMsgRtsUnitV3.header = BuildMsgHeader(FMSG_RtsUnitV3, ++m_TransactionID, FMsgRtsUnitV3.Size);
-            FMsgRtsUnitV3.unitId_1 = DONT_CHECK_ID;
+            FMsgRtsUnitV3 statusPollingMsg = new();
+            statusPollingMsg.header = BuildMsgHeader(FMSG_RtsUnitV3, ++m_TransactionID, FMsgRtsUnitV3.Size);
+            statusPollingMsg.unitId_1 = DONT_CHECK_ID;
 
-            for (int i = 0; i < FMsgRtsUnitV3.rsv1.Length; i++)
+            for (int i = 0; i < statusPollingMsg.rsv1.Length; i++)
             {
-                FMsgRtsUnitV3.rsv1[i] = DONT_CHECK_ID;
+                statusPollingMsg.rsv1[i] = DONT_CHECK_ID;
             }
 
             // The fields not set to a real value are filled with DONT_CHECK_ID (0xFFFF), so the
             // panel does not filter by them. The response interval is set to 1 frame.
-            FMsgRtsUnitV3.rtsReq = 2;
-            FMsgRtsUnitV3.responseSendMode = 11;
-            FMsgRtsUnitV3.rspIntvlSec = DONT_CHECK_ID;
-            FMsgRtsUnitV3.rspIntvlFrm = 1;
-            FMsgRtsUnitV3.rspIntvlFrOpt = DONT_CHECK_ID;
+            statusPollingMsg.rtsReq = 2;
+            statusPollingMsg.responseSendMode = 11;
+            statusPollingMsg.rspIntvlSec = DONT_CHECK_ID;
+            statusPollingMsg.rspIntvlFrm = 1;
+            statusPollingMsg.rspIntvlFrOpt = DONT_CHECK_ID;
 
-            for (int i = 0; i < FMsgRtsUnitV3.rsv2.Length; i++)
+            for (int i = 0; i < statusPollingMsg.rsv2.Length; i++)
             {
-                FMsgRtsUnitV3.rsv2[i] = DONT_CHECK_ID;
+                statusPollingMsg.rsv2[i] = DONT_CHECK_ID;
             }
 
-            FMsgRtsUnitV3.rtsTypSys = DONT_CHECK_ID;
+            statusPollingMsg.rtsTypSys = DONT_CHECK_ID;
 
-            FMsgRtsUnitV3.rtsDevBmp = DONT_CHECK_ID;
+            statusPollingMsg.rtsDevBmp = DONT_CHECK_ID;
 
-            for (int i = 0; i < FMsgRtsUnitV3.rtsTypDev.Length; i++)
+            for (int i = 0; i < statusPollingMsg.rtsTypDev.Length; i++)
             {
-                FMsgRtsUnitV3.rtsTypDev[i] = DONT_CHECK_ID;
+                statusPollingMsg.rtsTypDev[i] = DONT_CHECK_ID;
             }
 
-            for (int i = 0; i < FMsgRtsUnitV3.rsv3.Length; i++)
+            for (int i = 0; i < statusPollingMsg.rsv3.Length; i++)
             {
-                FMsgRtsUnitV3.rsv3[i] = DONT_CHECK_ID;
+                statusPollingMsg.rsv3[i] = DONT_CHECK_ID;
             }
 
-            rc100OutMsg.cmd = FMsgRtsUnitV3.ToBytes();
+            rc100OutMsg.cmd = statusPollingMsg.ToBytes();
             byte[] dataToSend = rc100OutMsg.ToBytes();
 
             WriteData(dataToSend, dataToSend.Length);
@@ -731,40 +731,40 @@ internal class RC100 : RemoteBase
         {
             RemoteMsg rc100OutMsg = new()
             {
-                lanMsgHeader = BuildMsgLanHeader((ushort)(LanMsgHedV2.Size + MsgHeader.Size + Udp.FMsgExPioOut.Size))
+                lanMsgHeader = BuildMsgLanHeader((ushort)(LanMsgHedV2.Size + MsgHeader.Size + FMsgExPioOut.Size))
             };
 
-            FMsgExPioOut FMsgExPioOut = new();
+            FMsgExPioOut ledMsg = new();
             // Each outgoing message takes the next transaction ID. A ushort wraps from 65535 back
             // to 0.
-            FMsgExPioOut.header = BuildMsgHeader(FMSG_ExPioOut, ++m_TransactionID, FMsgExPioOut.Size);
-            FMsgExPioOut.unitId_1 = DONT_CHECK_ID;
+            ledMsg.header = BuildMsgHeader(FMSG_ExPioOut, ++m_TransactionID, FMsgExPioOut.Size);
+            ledMsg.unitId_1 = DONT_CHECK_ID;
 
-            for (int i = 0; i < FMsgExPioOut.rsv10.Length; i++)
+            for (int i = 0; i < ledMsg.rsv10.Length; i++)
             {
-                FMsgExPioOut.rsv10[i] = DONT_CHECK_ID;
+                ledMsg.rsv10[i] = DONT_CHECK_ID;
             }
 
-            for (int i = 0; i < FMsgExPioOut.rsv20.Length; i++)
+            for (int i = 0; i < ledMsg.rsv20.Length; i++)
             {
-                FMsgExPioOut.rsv20[i] = DONT_CHECK_ID;
+                ledMsg.rsv20[i] = DONT_CHECK_ID;
             }
 
-            for (int i = 0; i < FMsgExPioOut.rsv30.Length; i++)
+            for (int i = 0; i < ledMsg.rsv30.Length; i++)
             {
-                FMsgExPioOut.rsv30[i] = DONT_CHECK_ID;
+                ledMsg.rsv30[i] = DONT_CHECK_ID;
             }
 
             // The count of 256 matches the length of the tables built by the callers. The copy
             // loop indexes cmd by the length of outCmdTbl, so cmd must be at least that long.
-            FMsgExPioOut.outCmdTblCnt = 256;
+            ledMsg.outCmdTblCnt = 256;
 
-            for (int i = 0; i < FMsgExPioOut.outCmdTbl.Length; i++)
+            for (int i = 0; i < ledMsg.outCmdTbl.Length; i++)
             {
-                FMsgExPioOut.outCmdTbl[i] = cmd[i];
+                ledMsg.outCmdTbl[i] = cmd[i];
             }
 
-            rc100OutMsg.cmd = FMsgExPioOut.ToBytes();
+            rc100OutMsg.cmd = ledMsg.ToBytes();
             byte[] dataToSend = rc100OutMsg.ToBytes();
 
             WriteData(dataToSend, dataToSend.Length);
