@@ -188,8 +188,7 @@ namespace Lib.Remote.Udp
             /// </summary>
             internal int Decode(byte[] _NewData, int _offset)
             {
-                int offset;
-                offset = _offset;
+                int offset = _offset;
 
                 offset += 24;
                 rsSysu = new RtsSysuV3();
@@ -268,8 +267,7 @@ namespace Lib.Remote.Udp
 
             internal int Decode(byte[] _NewData, int _offset)
             {
-                int offset;
-                offset = _offset;
+                int offset = _offset;
                 rsSys_Typ1 = new RtsSysV3_Typ1();
                 offset = rsSys_Typ1.Decode(_NewData, offset);
                 return offset;
@@ -532,7 +530,6 @@ namespace Lib.Remote.Udp
         private bool m_JogZeroIsNotSended = false;
         private AutoResetEvent m_MoveARE = new AutoResetEvent(false);
         private ManualResetEvent m_SendLedMRE = new ManualResetEvent(false);
-        private bool m_flipFlap = false;
         private bool m_IsPal;
         private int? m_PreviousLeverPosition = null;
         private short? m_PreviousDialPosition = null;
@@ -712,7 +709,7 @@ namespace Lib.Remote.Udp
         {
             try
             {
-                LightAllLed(0);
+                LightAllLed(LED_OFF);
             }
             catch (Exception _Ex)
             {
@@ -1554,7 +1551,7 @@ namespace Lib.Remote.Udp
                     byte[] cmd = new byte[256];
                     for (int i = 0; i < cmd.Length; i++)
                     {
-                        cmd[i] = 0xFF;
+                        cmd[i] = LED_DONT_CHANGE;
                     }
                     foreach (var button in _HeartBeatButtons)
                     {
@@ -1581,7 +1578,7 @@ namespace Lib.Remote.Udp
             msg.rsv4 = 0;
             msg.rsv5 = 0;
             msg.rsv6 = 0;
-            msg.size = _size; ;
+            msg.size = _size;
             return msg;
         }
 
