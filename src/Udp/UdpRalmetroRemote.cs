@@ -409,7 +409,7 @@ namespace Lib.Remote.Udp
                     // The command ID picks the payload layout. 0x8083 carries button bits, 0x8082
                     // carries lever and dial data, and any other ID is only written to the
                     // console.
-                    if (msgHeader.commandID == 0x8083)
+                    if (msgHeader.commandID == (ushort)RC100FuncID.BUTTON)
                     {
                         // The button words are read from a fixed byte offset, not from the
                         // position after the headers. 178 is 2 * 89, so two 32-bit fields follow
@@ -498,7 +498,7 @@ namespace Lib.Remote.Udp
                         this.m_ButtonOldDataHi = dataHi;
 
                     }
-                    else if (msgHeader.commandID == 0x8082)
+                    else if (msgHeader.commandID == (ushort)RC100FuncID.JOG)
                     {
                         // The lever and dial payload is decoded from the position where the
                         // headers ended, not from a fixed offset like the button words.
