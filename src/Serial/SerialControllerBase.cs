@@ -1,5 +1,6 @@
 using Lib.Log;
 using System;
+using System.IO.Ports;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -17,7 +18,7 @@ namespace Lib.Remote.Serial
         protected bool disposedValue;
         protected string m_LogType = "SerialControllerBase.log";
 
-        private global::System.IO.Ports.SerialPort m_SerialPort;
+        private SerialPort m_SerialPort;
         private SerialSettings m_SerialSettings;
         /// <summary>
         /// Waits in the worker loop use this event, so Dispose can set it and end a 2.5 s wait
@@ -145,7 +146,7 @@ namespace Lib.Remote.Serial
                                 // check below false so that OpenPort runs.
                                 if (m_SerialPort == null)
                                 {
-                                    m_SerialPort = new global::System.IO.Ports.SerialPort();
+                                    m_SerialPort = new SerialPort();
                                 }
                                 if (m_SerialPort.IsOpen)
                                 {
@@ -206,7 +207,7 @@ namespace Lib.Remote.Serial
         private bool IsDeviceExist(SerialSettings settings)
         {
             bool _return = false;
-            string[] ports = global::System.IO.Ports.SerialPort.GetPortNames();
+            string[] ports = SerialPort.GetPortNames();
 
             foreach (string port in ports)
             {
@@ -234,9 +235,9 @@ namespace Lib.Remote.Serial
                 {
                     m_SerialPort.Dispose();
                 }
-                m_SerialPort = new global::System.IO.Ports.SerialPort("COM" + (settings.PortNb + 1).ToString(),
-                                                                       (int)settings.BaudRate, settings.Parity,
-                                                                       (int)settings.DataBits);
+                m_SerialPort = new SerialPort("COM" + (settings.PortNb + 1).ToString(),
+                                              (int)settings.BaudRate, settings.Parity,
+                                              (int)settings.DataBits);
                 m_SerialPort.Open();
 
                 m_SerialPort.ErrorReceived += M_SerialPort_ErrorReceived;
@@ -257,7 +258,7 @@ namespace Lib.Remote.Serial
         /// Reads only what is buffered at this moment. One event can therefore carry part of a
         /// device frame or several frames, and Decode sees whatever length arrived.
         /// </summary>
-        private void M_SerialPort_DataReceived(object sender, global::System.IO.Ports.SerialDataReceivedEventArgs e)
+        private void M_SerialPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             try
             {
@@ -271,7 +272,7 @@ namespace Lib.Remote.Serial
             }
         }
 
-        private void M_SerialPort_ErrorReceived(object sender, global::System.IO.Ports.SerialErrorReceivedEventArgs e)
+        private void M_SerialPort_ErrorReceived(object sender, SerialErrorReceivedEventArgs e)
         {
             Logger.Error(m_LogType, e.EventType.ToString(), null);
         }
@@ -416,8 +417,8 @@ namespace Lib.Remote.Serial
         public uint PortNb { get; set; }
         public uint BaudRate { get; set; }
         public uint DataBits { get; set; }
-        public global::System.IO.Ports.Parity Parity { get; set; }
-        public global::System.IO.Ports.StopBits StopBits { get; set; }
+        public Parity Parity { get; set; }
+        public StopBits StopBits { get; set; }
 
     }
 
