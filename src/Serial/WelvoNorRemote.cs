@@ -112,7 +112,7 @@ namespace Lib.Remote.Serial
                         // break stops the scan.
                         foreach (var item in m_ButtonLayouts)
                         {
-                            if ((ButtonOldData[(item.Value.Item1)] & item.Value.Item2) == 0 && (_NewData[item.Value.Item1] & item.Value.Item2) == item.Value.Item2)
+                            if ((ButtonOldData[item.Value.Item1] & item.Value.Item2) == 0 && (_NewData[item.Value.Item1] & item.Value.Item2) == item.Value.Item2)
                             {
                                 ExecuteButtonDown(item.Key);
                                 break;

@@ -456,11 +456,11 @@ namespace Lib.Remote.Udp
             }
         }
 
-        private static void ExecuteDefaultLeverMove(int absolutePosition, bool _VeryLow, bool _VeryHigh)
+        private static void ExecuteDefaultLeverMove(int speed, bool _VeryLow, bool _VeryHigh)
         {
             DateTime now = DateTime.Now;
 
-            Console.WriteLine("Execute Lever Move at " + now.Second.ToString("D2") + ":" + now.Millisecond.ToString("D3") + " : " + absolutePosition.ToString());
+            Console.WriteLine("Execute Lever Move at " + now.Second.ToString("D2") + ":" + now.Millisecond.ToString("D3") + " : " + speed.ToString());
         }
         protected void ExecuteMove(short absolutePosition)
         {
@@ -694,10 +694,10 @@ namespace Lib.Remote.Udp
         }
 
 
-        private static void ExecuteDefaultDialMove(int absolutePosition)
+        private static void ExecuteDefaultDialMove(int jogValue)
         {
             DateTime now = DateTime.Now;
-            Console.WriteLine("ExecuteMove at " + now.Second.ToString("D2") + ":" + now.Millisecond.ToString("D3") + " : " + absolutePosition.ToString());
+            Console.WriteLine("ExecuteMove at " + now.Second.ToString("D2") + ":" + now.Millisecond.ToString("D3") + " : " + jogValue.ToString());
         }
 
         private static void ExecuteDefaultDialStep(bool increment)

@@ -1016,10 +1016,10 @@ namespace Lib.Remote.Udp
             }
         }
 
-        private static void ExecuteDefaultLeverMove(Int32 _AbsolutePosition, bool _VeryLow, bool _VeryHigh)
+        private static void ExecuteDefaultLeverMove(Int32 _Speed, bool _VeryLow, bool _VeryHigh)
         {
             DateTime dt = DateTime.Now;
-            Console.WriteLine("Execute Lever Move at " + dt.Second.ToString("D2") + ":" + dt.Millisecond.ToString("D3") + " : " + _AbsolutePosition.ToString());
+            Console.WriteLine("Execute Lever Move at " + dt.Second.ToString("D2") + ":" + dt.Millisecond.ToString("D3") + " : " + _Speed.ToString());
         }
 
 
@@ -1232,10 +1232,10 @@ namespace Lib.Remote.Udp
             }
         }
 
-        private static void ExecuteDefaultDialMove(Int32 _AbsolutePosition)
+        private static void ExecuteDefaultDialMove(Int32 _JogValue)
         {
             DateTime dt = DateTime.Now;
-            Console.WriteLine("ExecuteMove at " + dt.Second.ToString("D2") + ":" + dt.Millisecond.ToString("D3") + " : " + _AbsolutePosition.ToString());
+            Console.WriteLine("ExecuteMove at " + dt.Second.ToString("D2") + ":" + dt.Millisecond.ToString("D3") + " : " + _JogValue.ToString());
         }
 
         private static void ExecuteDefaultDialStep(bool _Increment)
