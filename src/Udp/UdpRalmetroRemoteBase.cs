@@ -522,8 +522,8 @@ namespace Lib.Remote.Udp
         protected const byte COLOR_WHITE = 7; // Red + Green  + Blue
 
         /// <summary>
-        /// The dial thread adds to the jog fields and DoMove reads and resets them without a lock,
-        /// so a change made between the read and the reset can be lost.
+        /// The dial thread adds to the jog sum with Interlocked.Add, and DoMove takes and resets it
+        /// in one Interlocked.Exchange, so no change made in between is lost.
         /// </summary>
         private Int32 m_JogValue = 0;
         private bool m_JogValueIsIncremented = false;
